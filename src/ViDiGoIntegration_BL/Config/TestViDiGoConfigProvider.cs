@@ -1,0 +1,25 @@
+using System;
+using ViDiGoIntegrationBL.Config.Items;
+
+namespace ViDiGoIntegrationBL.Config
+{
+	public class TestViDiGoConfigProvider : IViDiGoConfigProvider
+	{
+		public event EventHandler ConfigChanged;
+
+		public ViDiGoPluginConfig GetConfig()
+		{
+			return new ViDiGoPluginConfig
+			{
+				IsEnabled = true,
+				TargetUri = "http://localhost:51963/api/test",
+				LogFolderPath = "ViDiGo_LOG"
+			};
+		}
+
+		public bool SaveConfig(ViDiGoPluginConfig config)
+		{
+			return true;
+		}
+	}
+}
