@@ -30,8 +30,6 @@ namespace WpfUtils.Windows.BaseViews.Dialogs
 {
 	public class DialogInfo
 	{
-		public DialogType Type { get; }
-
 		public Func<BaseView> CreateView { get; }
 
 		public bool DisposeViewModelOnClose { get; }
@@ -40,7 +38,6 @@ namespace WpfUtils.Windows.BaseViews.Dialogs
 
 		public DialogInfo(DialogType type, Func<BaseView> create_view, bool dispose_view_model_on_close, bool show_in_taskbar)
 		{
-			Type = type;
 			CreateView = create_view;
 			DisposeViewModelOnClose = dispose_view_model_on_close;
 			ShowInTaskbar = show_in_taskbar;
