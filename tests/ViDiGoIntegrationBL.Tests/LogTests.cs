@@ -31,5 +31,20 @@ namespace ViDiGoIntegrationBL.Tests
 				Assert.Equal(new[] {"Log: ViDiGo info", "Error: ViDiGo error"}, debug_log.Records);
 			}
 		}
+
+		[Fact]
+		public void DisposingWhileAWriteWaitsToRetryReportsTheFailure()
+		{
+			var debug_log = new RecordingLog();
+			var log = new ViDiGoLogManager(new D2LogStream(debug_log, "test"));
+			log.Init(Path.GetTempFileName());
+			log.AddMessage("blocked");
+			Thread.Sleep(400);
+			log.Dispose();
+
+			for (int i = 0; i < 20 && debug_log.Records.Count < 2; i++)
+				Thread.Sleep(100);
+			Assert.Equal(new[] {"Log: ViDiGo info", "Error: ViDiGo error"}, debug_log.Records);
+		}
 	}
 }

@@ -106,7 +106,14 @@ namespace ViDiGoIntegrationBL.Utils
 					{
 						error = ExceptionExpander.Expand(e);
 						
-						await Task.Delay(500, ct);
+						try
+						{
+							await Task.Delay(500, ct);
+						}
+						catch (OperationCanceledException)
+						{
+							break;
+						}
 					}
 				}
 
