@@ -27,24 +27,24 @@ namespace ViDiGoIntegrationBL.Config
 		{
 			ViDiGoPluginConfig GetFromSettings()
 			{
-				string settings_1_50_str = string.Empty;
+				string config_str = string.Empty;
 				try
 				{
-					IValueContainer config =
+					IValueContainer settings =
 						SolrovanEnvironment.ConfigurationImpl?.GetSettingsNode(typeof(ViDiGoPluginConfig), "root");
 					
-					settings_1_50_str = config?.GetValue("config") as string;
+					config_str = settings?.GetValue("config") as string;
 					
-					if (string.IsNullOrEmpty(settings_1_50_str))
+					if (string.IsNullOrEmpty(config_str))
 						return null;
 
-					ViDiGoPluginConfig res = JsonConvert.DeserializeObject<ViDiGoPluginConfig>(settings_1_50_str);
+					ViDiGoPluginConfig res = JsonConvert.DeserializeObject<ViDiGoPluginConfig>(config_str);
 					res.LogFolderPath = LOG_FOLDER_PATH;
 					return res;
 				}
 				catch (Exception e)
 				{
-					_debugLog.Error("Failed to read ViDiGo settings", $"{settings_1_50_str}\r\n{ExceptionExpander.Expand(e)}");
+					_debugLog.Error("Failed to read ViDiGo settings", $"{config_str}\r\n{ExceptionExpander.Expand(e)}");
 					return null;
 				}
 			}
