@@ -118,17 +118,17 @@ namespace ViDiGoIntegrationBL.Logic
 			});
 		}
 
-		private List<PlayerElement> ParsePlayerElements(XDocument param, ViDiGoPluginConfig config)
+		private List<PlayerElement> ParsePlayerElements(XDocument incomeData, ViDiGoPluginConfig config)
 		{
-			if (param == null)
+			if (incomeData == null)
 				return new List<PlayerElement>();
 
 			long event_local_time = 0;
-			XElement eventLocalTimeNode = param.Root?.Elements("EventLocalTime").FirstOrDefault();
+			XElement eventLocalTimeNode = incomeData.Root?.Elements("EventLocalTime").FirstOrDefault();
 			if (eventLocalTimeNode != null)
 				event_local_time = eventLocalTimeNode.ToLong(0);
 				
-			return param.Root?.Elements("ELEM")
+			return incomeData.Root?.Elements("ELEM")
 				.Select(x => PlayerElement.Build(x, config, event_local_time, DebugLog))
 				.Where((x) => x != null)
 				.ToList();
@@ -163,14 +163,14 @@ namespace ViDiGoIntegrationBL.Logic
 			}
 
 
-			List<PlayerElement> playingEleme = elems
+			List<PlayerElement> playingElements = elems
 				.Where(x => x.IsPlaying)
 				.ToList();
 
-			List<PlayerElement> newPlaying = playingEleme
+			List<PlayerElement> newPlaying = playingElements
 				.Where(x=>_lastPlayingItems.Any(y => y.IsSameAs(x)) == false)
 				.ToList();
-			_lastPlayingItems = playingEleme;
+			_lastPlayingItems = playingElements;
 
 			if (newPlaying.Count == 0)
 			{
