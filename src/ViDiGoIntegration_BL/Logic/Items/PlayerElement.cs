@@ -162,12 +162,11 @@ namespace ViDiGoIntegrationBL.Logic.Items
 
     static string CutNamePostfix(string name)
     {
-      Regex simpleRegex = new Regex(@"_\((\w{8})\)");
-      var tests = simpleRegex.Matches(name);
-      if (tests.Count == 0) return name;
+      Regex postfixRegex = new Regex(@"_\((\w{8})\)");
+      var matches = postfixRegex.Matches(name);
+      if (matches.Count == 0) return name;
 
-      int cutIdx = tests[0].Index;
-      return name.Substring(0, cutIdx);
+      return name.Substring(0, matches[0].Index);
     }
 
 
