@@ -1,3 +1,4 @@
+using Solrovan.AirSchedule;
 using WpfUtils.Windows.BaseViewModels.Dialogs;
 using WpfUtils.Windows.Utils;
 using ViDiGoIntegrationBL.Config;
@@ -36,11 +37,11 @@ namespace ViDiGoIntegrationBL.UI.ViewModels
 		{
 			Config = _configProvider.GetConfig();
 
-			CommercialInBlackList = (Config.BlackListTypes & 0x1) != 0;
-			NewsInBlackList = (Config.BlackListTypes & 0x2) != 0;
-			BroadcastInBlackList = (Config.BlackListTypes & 0x4) != 0;
-			MusicInBlackList = (Config.BlackListTypes & 0x10) != 0;
-			UndefinedInBlackList = (Config.BlackListTypes & 0x40000000) != 0;
+			CommercialInBlackList = (Config.BlackListTypes & (int)BlockType.Commercial) != 0;
+			NewsInBlackList = (Config.BlackListTypes & (int)BlockType.News) != 0;
+			BroadcastInBlackList = (Config.BlackListTypes & (int)BlockType.Broadcast) != 0;
+			MusicInBlackList = (Config.BlackListTypes & (int)BlockType.Music) != 0;
+			UndefinedInBlackList = (Config.BlackListTypes & (int)BlockType.Unknown) != 0;
 		}
 		
 		protected override bool CheckViewModel()
@@ -52,15 +53,15 @@ namespace ViDiGoIntegrationBL.UI.ViewModels
 		{
 			Config.BlackListTypes = 0;
 			if (CommercialInBlackList)
-				Config.BlackListTypes |= 0x1;
+				Config.BlackListTypes |= (int)BlockType.Commercial;
 			if (NewsInBlackList)
-				Config.BlackListTypes |= 0x2;
+				Config.BlackListTypes |= (int)BlockType.News;
 			if (BroadcastInBlackList)
-				Config.BlackListTypes |= 0x4;
+				Config.BlackListTypes |= (int)BlockType.Broadcast;
 			if (MusicInBlackList)
-				Config.BlackListTypes |= 0x10;
+				Config.BlackListTypes |= (int)BlockType.Music;
 			if (UndefinedInBlackList)
-				Config.BlackListTypes |= 0x40000000;
+				Config.BlackListTypes |= (int)BlockType.Unknown;
 
 			return _configProvider.SaveConfig(Config);
 		}
