@@ -13,7 +13,7 @@ namespace ViDiGoIntegrationBL.Config
 			{
 				IsEnabled = true,
 				TargetUri = "http://localhost:51963/api/test",
-				LogFolderPath = "ViDiGo_LOG"
+				LogFolderPath = ViDiGoConfigProvider.LOG_FOLDER_PATH
 			};
 		}
 

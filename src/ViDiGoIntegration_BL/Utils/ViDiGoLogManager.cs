@@ -6,6 +6,7 @@ using CommonUtils.Annotations;
 using D3.Core;
 using Solrovan.Sys;
 using NetHelpers;
+using ViDiGoIntegrationBL.Config;
 
 namespace ViDiGoIntegrationBL.Utils
 {
@@ -35,7 +36,7 @@ namespace ViDiGoIntegrationBL.Utils
 
 		public void Init(string log_path)
 		{
-			_logPath = log_path ?? "ViDiGo_LOG";
+			_logPath = log_path ?? ViDiGoConfigProvider.LOG_FOLDER_PATH;
 		}
 
 		public void AddMessage(string msg)

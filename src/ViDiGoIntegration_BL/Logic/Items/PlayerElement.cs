@@ -154,7 +154,7 @@ namespace ViDiGoIntegrationBL.Logic.Items
       long startTime = nodeXml.Elements("FullSndSrcStart").FirstOrDefault()?.ToLong() ?? 0;
       if (startTime == 0) return 0;
 
-      long delayMs = (startTime - eventLocalTime) / 10000;
+      long delayMs = (startTime - eventLocalTime) / TimeSpan.TicksPerMillisecond;
       if (delayMs <= 0 || delayMs >= 10000) return 0;
 
       return delayMs;
